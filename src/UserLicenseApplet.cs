@@ -8,15 +8,12 @@ using Welririx.Core.Data;
 using Welririx.Core.Business;
 using Welririx.Core.Encryption;
 using Welririx.Core.ServerApplication;
-using Welririx.Core.Validation;
 using Welririx.Core.AccessControl;
-using Welririx.Core.AccountCodeControl;
 using Welririx.Core.Utilities;
 
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Controls.Grid;
 using Welririx.Core.License;
 
 namespace Welririx.Core.License
