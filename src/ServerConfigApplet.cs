@@ -296,7 +296,7 @@ namespace Welririx.Core.License
             return result;
         }
         /// <summary>
-        ///	The method deletes the selected server licenses whose server license key is greater than 1.
+        ///	The method deletes the selected server licenses whose server license key is greater than 0.
         ///	For any other selected row a message is shown that no license is available.
         /// </summary>
         public Result DeleteServerLicense()
@@ -316,9 +316,9 @@ namespace Welririx.Core.License
                 int iProc = (int)row.Cells["proNum"].Value;
                 int iSerCtrl = (int)row.Cells["serverLicenseKey"].Value;
               
-                // Only rows with a server license key greater than 1 are deleted. An unassigned
-                // row (key 0) or a row with key 1 is reported as having no license.
-                if (1 < iSerCtrl)
+                // Only rows with a server license key greater than 0 are deleted. An unassigned
+                // row (key 0) is reported as having no license.
+                if (0 < iSerCtrl)
                 {
                     IServerLicense ser = (IServerLicense)this.NewComponent("Welririx.Core.License.ServerLicense", this.CurrentUser);
                     ser.ServerLicenseKey = iSerCtrl;
