@@ -129,6 +129,9 @@ namespace Welririx.UI.Web
             return control.Command == null ? Result.Success : Call(control.Command);
         }
 
+        /// <summary>A control of the top window.</summary>
+        public ViewControl Control(string id) => Top.View.Controls[id];
+
         GridState Grid(string id) => ((Grid)Top.View.Controls[id]).State;
 
         /// <summary>Selects these rows (1-based), and no others.</summary>
