@@ -10,7 +10,7 @@ using Welririx.UI.Web;
 static class Program
 {
     /// <summary>The schema files that a new database gets, beside the program.</summary>
-    public static string[] Schemas = { "License.sql", "AccessControl.sql" };
+    static readonly string[] Schemas = { "License.sql", "AccessControl.sql" };
 
     /// <summary>Runs the commands of standard input on the database file (a new temporary one
     /// when none is given); exits 1 when a command could not be carried out.</summary>

@@ -187,14 +187,8 @@ namespace Welririx.UI.Web
         }
     }
 
-    public class ChildVisualApplet : VisualApplet
-    {
-        public override Result GetMainBusObjPageCollection(out BusObjPageCollection BusObjColl)
-        {
-            BusObjColl = new BusObjPageCollection();
-            return Result.Success;
-        }
-    }
+    /// <summary>An applet shown in a child window of another.</summary>
+    public abstract class ChildVisualApplet : VisualApplet { }
 }
 
 namespace Welririx.Search

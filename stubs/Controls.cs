@@ -46,7 +46,7 @@ namespace Welririx.UI.Web.Controls
         internal override string Show() => ID + " = " + Text;
     }
 
-    public class DropDownItem
+    public class DropDownItem : System.Web.UI.Control
     {
         public DropDownItem() { }
 

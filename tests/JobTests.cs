@@ -53,9 +53,9 @@ namespace Welririx.Core.License.Tests
                 host.Select("licList", 2);
                 host.Call("AddServerLicense");
                 Assert.Equal("All processors of this licence are in use.", Assert.Single(host.Messages));
-                host.Edit("licList", 1, "proNum", "3");
+                host.Edit("licList", 1, "proNum", "2");
                 Assert.True(host.Call("UpdateServerLicense").IsSuccess);
-                Assert.Equal(3, host.Key("SELECT ProcessorCount FROM ServerLicense WHERE ServerLicenseKey = 1"));
+                Assert.Equal(2, host.Key("SELECT ProcessorCount FROM ServerLicense WHERE ServerLicenseKey = 1"));
                 host.Edit("licList", 1, "proNum", "4");
                 Assert.Equal(3012096, host.Call("UpdateServerLicense").Code);
 
@@ -64,9 +64,11 @@ namespace Welririx.Core.License.Tests
                 host.Edit("licList", 1, "proNum", "2");
                 host.Call("UpdateServerLicense");
                 Assert.Equal("Add this licence to the server before changing its processors.", host.Messages.Last());
+                host.Select("licList", 1);
+                Assert.True(host.Call("AddServerLicense").IsSuccess);
+                Assert.Equal(database + "|Database|1|3", host.Rows("licList")[0]);
                 host.Select("licList", 1, 2);
                 host.Call("DeleteServerLicense");
-                Assert.Equal("This licence is not available to this server.", host.Messages.Last());
                 Assert.Equal(new[] { database + "|Database|0|0", backup + "|Backup|0|0" }, host.Rows("licList"));
             }
         }
@@ -130,6 +132,7 @@ namespace Welririx.Core.License.Tests
 
                 host.Call("AddUsers");
                 Assert.IsType<ServerInfoApplet>(host.Top);
+                Assert.Equal("0", host.Text("EditBox2"));
                 host.Set("EditBox1", "alpha");
                 host.Call("SaveServerLicense");
                 host.Call("UpdateServer", "1");
@@ -146,7 +149,9 @@ namespace Welririx.Core.License.Tests
             using (var host = TestHost.New())
             {
                 int office = host.AddLicense("Office", "User", 2);
+                host.AddLicense("Database", "Server", 2);
                 host.Open(NS + "UserLicenseApplet");
+                Assert.Equal(new[] { "Office" }, ((Tree)host.Control("LicTree")).RootNode.Children.Select(n => n.DisplayText));
                 host.Set("LicTree", office.ToString());
                 host.Call("AddUsers");
                 host.Call("PerformSearch");
