@@ -36,11 +36,14 @@ namespace Welririx.Core.Business
         /// <summary>Creates a component by its full type name, for the given user.</summary>
         public static object Create(string typeName, SessionUser user)
         {
-            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).First(t => t != null);
-            object component = Activator.CreateInstance(type);
+            object component = Activator.CreateInstance(FindType(typeName));
             ((BusinessObject)component).CurrentUser = user;
             return component;
         }
+
+        /// <summary>The type of that full name in the loaded assemblies.</summary>
+        internal static Type FindType(string name) =>
+            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).First(t => t != null);
     }
 
     public abstract class BusinessCollection : BusinessObject, IBusinessCollection

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Text.RegularExpressions;
 using Welririx.Core;
+using Welririx.Core.Business;
 using Welririx.Core.Data;
 using Welririx.Search;
 using Welririx.UI.Web.Controls;
@@ -28,7 +29,7 @@ namespace Welririx.UI.Web
         public static View Load(string file)
         {
             string text = File.ReadAllText(file);
-            Type type = FindType(Regex.Match(text, "Inherits=\"([^\"]+)\"").Groups[1].Value);
+            Type type = BusinessObject.FindType(Regex.Match(text, "Inherits=\"([^\"]+)\"").Groups[1].Value);
             var view = new View { Root = Activator.CreateInstance(type.IsAbstract ? Derive(type) : type) };
             var open = new Stack<object>();
             foreach (Match tag in Regex.Matches(text, @"<(/?)wx:(\w+)((?:\s+\w+=""[^""]*"")*)\s*(/?)>"))
@@ -66,9 +67,6 @@ namespace Welririx.UI.Web
             }
             return view;
         }
-
-        internal static Type FindType(string name) =>
-            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).First(t => t != null);
 
         static Type Derive(Type type)
         {
@@ -111,7 +109,7 @@ namespace Welririx.UI.Web
 
         internal Result OpenWindow(string typeName, EventDelegate callback, object[] args, DBOperativeCollection operatives = null)
         {
-            var applet = (VisualApplet)Activator.CreateInstance(View.FindType(typeName));
+            var applet = (VisualApplet)Activator.CreateInstance(BusinessObject.FindType(typeName));
             applet.Host = this;
             applet.CurrentUser = User;
             applet.Callback = callback;

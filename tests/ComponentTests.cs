@@ -17,7 +17,7 @@ namespace Welririx.Core.License.Tests
                 Assert.Equal(3012002, license.AddServerLicense(office, "alpha", "Office", host.User).Code);
 
                 Assert.True(license.AddServerLicense(backup, "alpha", "Backup", host.User).IsSuccess);
-                Assert.Equal(1, host.Key("SELECT ProcessorCount FROM ServerLicense WHERE ServerName = 'alpha'"));
+                Assert.Equal(1, host.Key("SELECT ProcessorCount FROM ServerLicense WHERE ServerName = @p0", "alpha"));
                 Assert.Equal(3012006, new ServerLicense { CurrentUser = host.User }.AddServerLicense(backup, "beta", "Backup", host.User).Code);
                 Assert.Equal(1, host.Key("SELECT COUNT(*) FROM ServerLicense"));
             }
@@ -67,7 +67,7 @@ namespace Welririx.Core.License.Tests
                 host.AddServer(database, "alpha");
                 host.AddServer(database, "beta");
                 host.AddServer(backup, "alpha");
-                host.User.GetProvider().Execute("UPDATE ServerLicense SET ProcessorCount = 2 WHERE ServerName = 'alpha'");
+                host.User.GetProvider().Execute("UPDATE ServerLicense SET ProcessorCount = @p0 WHERE ServerName = @p1", 2, "alpha");
 
                 int used = 0;
                 new ServerLicenseCollection { CurrentUser = host.User }.GetNumberOfUsedLicense(host.User.GetProvider(), database, ref used);

@@ -55,7 +55,7 @@ namespace Welririx.Core.License.Tests
                 Assert.Equal("All processors of this licence are in use.", Assert.Single(host.Messages));
                 host.Edit("licList", 1, "proNum", "2");
                 Assert.True(host.Call("UpdateServerLicense").IsSuccess);
-                Assert.Equal(2, host.Key("SELECT ProcessorCount FROM ServerLicense WHERE ServerLicenseKey = 1"));
+                Assert.Equal(2, host.Key("SELECT ProcessorCount FROM ServerLicense WHERE ServerLicenseKey = @p0", 1));
                 host.Edit("licList", 1, "proNum", "4");
                 Assert.Equal(3012096, host.Call("UpdateServerLicense").Code);
 
