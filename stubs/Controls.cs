@@ -21,7 +21,6 @@ namespace Welririx.UI.Web.Controls
         public string DataField { get; set; }
         public string Command { get; set; }
         internal virtual object Value { get; set; }
-        internal virtual void Enter(string text) => Value = text;
         internal virtual string Show() => null;
     }
 

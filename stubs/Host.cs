@@ -122,15 +122,15 @@ namespace Welririx.UI.Web
         /// with a Command then runs that method.</summary>
         public Result Set(string id, string value)
         {
-            ViewControl control = Top.View.Controls[id];
-            control.Enter(value);
+            ViewControl control = Control(id);
+            control.Value = value;
             return control.Command == null ? Result.Success : Call(control.Command);
         }
 
         /// <summary>A control of the top window.</summary>
         public ViewControl Control(string id) => Top.View.Controls[id];
 
-        GridState Grid(string id) => ((Grid)Top.View.Controls[id]).State;
+        GridState Grid(string id) => ((Grid)Control(id)).State;
 
         /// <summary>Selects these rows (1-based), and no others.</summary>
         public void Select(string grid, params int[] rows)
