@@ -115,15 +115,15 @@ namespace Welririx.UI.Web
         protected Result OpenCustomSearchWindow(EventDelegate callback, bool multiSelect, bool modal, string filterUrl, DBOperativeCollection operatives = null) =>
             Host.OpenWindow(typeof(UserSearchApplet).FullName, callback, new object[] { true, filterUrl }, operatives);
 
-        /// <summary>Open: defaults, InitView, the page from its view, bindings, InitialLoad, state.</summary>
+        /// <summary>Open: defaults, InitView, the page from its view, InitialLoad, bindings, state.</summary>
         internal Result Open(object[] args)
         {
             CompList = new ComponentList(CurrentUser);
             Result result = SetDefaultValues();
             result += Invoke("InitView", args);
             View = View.Load(ViewUrl ?? PageUrl);
-            ComponentsToControls();
             result += InitialLoad();
+            ComponentsToControls();
             SaveStateSettings(false);
             return result;
         }

@@ -136,6 +136,10 @@ namespace Welririx.Core.License.Tests
                 host.Set("EditBox1", "alpha");
                 host.Call("SaveServerLicense");
                 host.Call("UpdateServer", "1");
+                Assert.Equal("alpha", host.Text("EditBox1"));
+                host.Call("SaveServerLicense");
+                Assert.Equal(new[] { "1|alpha|1" }, host.Rows("licesedUsers"));
+                host.Call("UpdateServer", "1");
                 host.Set("EditBox1", "gamma");
                 host.Call("SaveServerLicense");
                 Assert.Equal(new[] { "1|gamma|1" }, host.Rows("licesedUsers"));
