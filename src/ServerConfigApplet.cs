@@ -244,7 +244,7 @@ namespace Welririx.Core.License
         public Result AddServerLicense()
         {
             // Failure codes from ServerLicense.AddServerLicense that are shown to the user as a
-            // message and then reset to success, so the remaining rows are still processed.
+            // message and then reset to success for that row, so the remaining rows are still processed.
             const long NoLicenseAvailable = 3012002;
             const long EnoughServerLicense = 3012006;
 
@@ -262,33 +262,34 @@ namespace Welririx.Core.License
                 if (0 == iProc)
                 {
                     IServerLicense slic = (IServerLicense)this.NewComponent("Welririx.Core.License.ServerLicense", this.CurrentUser);
-                    // Results are accumulated with +=, so after one default failure later rows
-                    // still run, but result stays failed.
-                    result += slic.AddServerLicense(iKey, serverName, strName, CurrentUser);
-                    if (!result.IsSuccess)
+                    // Each row's outcome is classified on its own and then added to result, so a
+                    // failed row stays failed and doesn't decide how later rows are reported.
+                    Result addResult = slic.AddServerLicense(iKey, serverName, strName, CurrentUser);
+                    if (!addResult.IsSuccess)
                     {
-                        switch (result.Code)
+                        switch (addResult.Code)
                         {
                             case NoLicenseAvailable:
                                 {
                                     this.OpenMessageBox(this.LoadLocalString("NoLicenseAvailable"));
-                                    result = Result.Success;
+                                    addResult = Result.Success;
                                     break;
                                 }
                             case EnoughServerLicense:
                                 {
                                     this.OpenMessageBox(this.LoadLocalString("EnoughServerLicense"));
-                                    result = Result.Success;
+                                    addResult = Result.Success;
                                     break;
                                 }
                             default:
                                 {
-                                    result += new Result(ServerConfigApplet.ServerConfigErrors.NotAddServerLicense,
+                                    addResult += new Result(ServerConfigApplet.ServerConfigErrors.NotAddServerLicense,
                                         ResultSeverity.Error, this.LoadLocalString("CannotAddServerLicense"));
                                     break;
                                 }
                         }
                     }
+                    result += addResult;
                 }
             }
             // The grid is reloaded whatever happened, so it shows the assignments as they are now.
@@ -322,38 +323,38 @@ namespace Welririx.Core.License
                 {
                     IServerLicense ser = (IServerLicense)this.NewComponent("Welririx.Core.License.ServerLicense", this.CurrentUser);
                     ser.ServerLicenseKey = iSerCtrl;
-                    result = ser.LoadByKey();
+                    // Each row has its own result, added to result below, so a later row's
+                    // success doesn't hide an earlier row's failure.
+                    Result delResult = ser.LoadByKey();
 
                     // A key that no longer exists in the database is skipped silently.
-                    if (result.IsSuccess == true && result.Code != Result.NoDataFound.Code)
+                    if (delResult.IsSuccess == true && delResult.Code != Result.NoDataFound.Code)
                     {
-                        result += ser.BeginTransaction();
-                        if (result.IsSuccess)
+                        delResult += ser.BeginTransaction();
+                        if (delResult.IsSuccess)
                         {
                             try
                             {
-                                // Plain assignment here discards any earlier accumulated result,
-                                // so only the latest row's outcome decides what comes next.
-                                result = ser.Delete();
-                                if (result.IsSuccess)
+                                delResult = ser.Delete();
+                                if (delResult.IsSuccess)
                                 {
-                                    result += ser.CommitTransaction();
+                                    delResult += ser.CommitTransaction();
                                     iDelLic.Add(iSerCtrl);
                                 }
                                 else
                                 {
-                                    result += ser.RollBackTransaction();
+                                    delResult += ser.RollBackTransaction();
                                 }
                             }
                             catch (System.Exception e)
                             {
                                 Welririx.Core.ServerApplication.Strings.LoadLocalString(ref strMsg, this, "CannotAddServerLicense");
-                                result += new Result(ServerConfigApplet.ServerConfigErrors.NotAddServerLicense,
+                                delResult += new Result(ServerConfigApplet.ServerConfigErrors.NotAddServerLicense,
                                     ResultSeverity.Error, strMsg, e) + ser.RollBackTransaction();
                             }
                         }
                     }
-                    
+                    result += delResult;
                 }
                 else
                 {
