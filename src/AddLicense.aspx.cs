@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 // Added references
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using System.Web.UI.HtmlControls;
 using Welririx.Search;
 
 namespace Welririx.Core.License

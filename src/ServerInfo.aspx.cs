@@ -7,9 +7,7 @@ using System.Web.UI.HtmlControls;
 // Added references
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using System.Web.UI.HtmlControls;
 using Welririx.Search;
-using System.Web.UI.WebControls;
 
 namespace Welririx.Core.License
 {

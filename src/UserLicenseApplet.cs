@@ -14,7 +14,6 @@ using Welririx.Core.Utilities;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
 using Welririx.UI.Web.Controls;
-using Welririx.Core.License;
 
 namespace Welririx.Core.License
 {
