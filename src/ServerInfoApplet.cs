@@ -19,10 +19,10 @@ namespace Welririx.Core.License{
             public const long NotUpdateServerLicense = 3012097;
         }
 
-        int licConut;
+        int licCount;
         int licenseKey;
         int serverLicenseKey;
-        string model;
+        string mode;
         int orgProcessNum;
 
         /// <summary>
@@ -33,8 +33,8 @@ namespace Welririx.Core.License{
             Result myResult = Result.Success;
             string tmpS = "";
 
-            licConut = pCount;
-            model = mod;
+            licCount = pCount;
+            mode = mod;
 
             IServerLicense  License = (IServerLicense)this.CompList.GetByID("sLic");
             // Clears the shared "sLic" component so a previous dialog's values do not carry into
@@ -60,7 +60,7 @@ namespace Welririx.Core.License{
 
         protected override Result InitialLoad(){
             Result myResult = Result.Success;
-            if(model.Equals("Update")){
+            if(mode.Equals("Update")){
                 IServerLicense License = (IServerLicense)this.CompList.GetByID("sLic");
                 License.ServerLicenseKey = serverLicenseKey;
                 myResult = License.LoadByKey();
@@ -103,11 +103,11 @@ namespace Welririx.Core.License{
             Result myResult = Result.Success;
             myResult = base.RetrieveStateSettings();
 
-            licConut = (int)this.GetStateValue("licConut");
+            licCount = (int)this.GetStateValue("licCount");
             licenseKey = (int)this.GetStateValue("licenseKey");
             serverLicenseKey = (int)this.GetStateValue("serverLicenseKey");
             orgProcessNum = (int)this.GetStateValue("orgProcessNum");
-            model = (string)this.GetStateValue("model");
+            mode = (string)this.GetStateValue("mode");
 
             return myResult;
         }
@@ -115,21 +115,21 @@ namespace Welririx.Core.License{
         protected override void SaveStateSettings(bool final){
             base.SaveStateSettings (final);
 
-            this.SaveStateValue("licConut", licConut);
+            this.SaveStateValue("licCount", licCount);
             this.SaveStateValue("licenseKey", licenseKey);
             this.SaveStateValue("serverLicenseKey", serverLicenseKey);
             this.SaveStateValue("orgProcessNum", orgProcessNum);
-            this.SaveStateValue("model", model);
+            this.SaveStateValue("mode", mode);
         }
 
         protected override void CleanUpStateSettings(){
             base.CleanUpStateSettings ();
 
-            this.ClearStateValue("licConut");
+            this.ClearStateValue("licCount");
             this.ClearStateValue("licenseKey");
             this.ClearStateValue("serverLicenseKey");
             this.ClearStateValue("orgProcessNum");
-            this.ClearStateValue("model");
+            this.ClearStateValue("mode");
         }
 
         public override Result GetMainBusObjPageCollection(out Welririx.UI.Web.BusObjPageCollection BusObjColl){
@@ -150,40 +150,40 @@ namespace Welririx.Core.License{
             pLicence.LicenseKey = licenseKey;
             myResult += pLicence.LoadByKey();
             if(myResult.IsSuccess){
-                IServerLicense userLicense = (IServerLicense)this.CompList.GetByID("sLic");
+                IServerLicense serverLicense = (IServerLicense)this.CompList.GetByID("sLic");
                 int myCount = 1;
                 // Processor count is always set to 1 here, whatever the form held, so each saved
                 // server takes one unit of the licence.
-                userLicense.ProcessorCount = (short)1;
+                serverLicense.ProcessorCount = 1;
                 if(myCount >= 0){
-                    userLicense.LicenseKey = pLicence;
+                    serverLicense.LicenseKey = pLicence;
                     string myLicName = pLicence.LicenseName;
                     // The encrypted string is built from the name, count, licence name and agency
                     // key. It must be recomputed after any of these change, so it comes after
                     // ProcessorCount and LicenseKey are set.
-                    userLicense.EncryptedContent = userLicense.getEncryptStr(userLicense.ServerName, userLicense.ProcessorCount, myLicName, this.CurrentUser.GetAgencyKey());
+                    serverLicense.EncryptedContent = serverLicense.getEncryptStr(serverLicense.ServerName, serverLicense.ProcessorCount, myLicName, this.CurrentUser.GetAgencyKey());
 
-                    myResult += userLicense.BeginTransaction();
+                    myResult += serverLicense.BeginTransaction();
                     if(myResult.IsSuccess){
                         try{
-                            if(model.Equals("Add")){
-                                myResult += userLicense.Add();
+                            if(mode.Equals("Add")){
+                                myResult += serverLicense.Add();
                             }else{
-                                myResult += userLicense.Update();
+                                myResult += serverLicense.Update();
                             }
 
                             if(myResult.IsSuccess){
-                                myResult += userLicense.CommitTransaction();
+                                myResult += serverLicense.CommitTransaction();
                                 // The dialog closes only after a successful commit, returning the
                                 // licence key so the parent can refresh that licence.
                                 this.CloseModalView(true, pLicence.LicenseKey, myCount);
                             }else{
-                                myResult += userLicense.RollBackTransaction();
+                                myResult += serverLicense.RollBackTransaction();
                             }
                         }catch(Exception e){
                             Strings.LoadLocalString(ref tmpS, this, "UpdateLicense");
                             myResult += new Result(ServerInfoAppletErrors.NotUpdateServerLicense, ResultSeverity.Warning, tmpS, e);
-                            myResult += userLicense.RollBackTransaction();
+                            myResult += serverLicense.RollBackTransaction();
                         }
                     }
                 }else{
