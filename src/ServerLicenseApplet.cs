@@ -142,17 +142,17 @@ namespace Welririx.Core.License{
             DataTable newTable = new DataTable();
             SetupServerLicGrid(gridModify, newTable);
 
-            IServerLicenseCollection userLicenseUserColl = (IServerLicenseCollection)this.CompList.GetByID("sLic");
-            userLicenseUserColl.Clear();
-            userLicenseUserColl.LicenseKey = licenseKey;
+            IServerLicenseCollection serverLicColl = (IServerLicenseCollection)this.CompList.GetByID("sLic");
+            serverLicColl.Clear();
+            serverLicColl.LicenseKey = licenseKey;
             int myCount = 0;
 
             int used = 0;
-            if(userLicenseUserColl.Load().IsSuccess){
-                myCount = userLicenseUserColl.Count;
+            if(serverLicColl.Load().IsSuccess){
+                myCount = serverLicColl.Count;
                 IServerLicense license;
                 for(int i = 0; i<myCount;i++){
-                    license = (IServerLicense) userLicenseUserColl[i];
+                    license = (IServerLicense) serverLicColl[i];
                     used+=license.ProcessorCount;
                     newTable.Rows.Add(new object[3]{license.ServerLicenseKey.ToString(), 
                                                        license.ServerName,
@@ -198,9 +198,9 @@ namespace Welririx.Core.License{
         public Result AddServerToLicense(params object[] obj){
             Result myResult = Result.Success;
             if(obj.Length > 0){
-                int lineCount = (int)obj[0];
-                if(lineCount>0){
-                    myResult = DisplayServerLicense(lineCount.ToString());
+                int licKey = (int)obj[0];
+                if(licKey>0){
+                    myResult = DisplayServerLicense(licKey.ToString());
                 }
             }
             return myResult;
@@ -232,28 +232,28 @@ namespace Welririx.Core.License{
             GridState gridModify = (GridState)this.GetControlValue("licesedUsers");
             string tmpID = (string)gridModify.DeletedKeys[0];
             if(tmpID != null){
-                IServerLicense userLicense = (IServerLicense)NewComponent("Welririx.Core.License.ServerLicense", this.CurrentUser);
-                userLicense.ServerLicenseKey = Int32.Parse(tmpID);
-                myResult = userLicense.LoadByKey();
+                IServerLicense serverLicense = (IServerLicense)NewComponent("Welririx.Core.License.ServerLicense", this.CurrentUser);
+                serverLicense.ServerLicenseKey = Int32.Parse(tmpID);
+                myResult = serverLicense.LoadByKey();
                 if(myResult.IsSuccess && myResult != Result.NoDataFound)
                 {
-                    int oldCount = userLicense.ProcessorCount;
-                    myResult = userLicense.BeginTransaction();
+                    int oldCount = serverLicense.ProcessorCount;
+                    myResult = serverLicense.BeginTransaction();
                     if(myResult.IsSuccess){
                         try{
-                            myResult = userLicense.Delete();
+                            myResult = serverLicense.Delete();
                             if(myResult.IsSuccess){
-                                myResult = userLicense.CommitTransaction();
+                                myResult = serverLicense.CommitTransaction();
                                 int intUsed = Int32.Parse((string)this.GetControlValue("UsedLic")) - oldCount;
                             
                                 SetControlValue("UsedLic", intUsed.ToString());
                                 myfree = Int32.Parse((string)this.GetControlValue("FreeLic")) + oldCount;
                                 SetControlValue("FreeLic", myfree.ToString());
                             }else{
-                                myResult += userLicense.RollBackTransaction();
+                                myResult += serverLicense.RollBackTransaction();
                             }
                         }catch(Exception e){
-                            myResult += userLicense.RollBackTransaction();
+                            myResult += serverLicense.RollBackTransaction();
                             Strings.LoadLocalString(ref tmpS, this, "DeleteServerLicense");
                             myResult += new Result(ServerLicAppletErrors.NotDeleteServerLicense, ResultSeverity.Warning, tmpS, e);
                         }
@@ -270,17 +270,17 @@ namespace Welririx.Core.License{
         private void SetupServerLicGrid(GridState gridModify, DataTable dataTable){
             gridModify.ClearColumns();
 
-            string userLicenseKey = "";
+            string serverLicenseKey = "";
             string serverName = "";
             string processNum = "";
 
-            Strings.LoadLocalString(ref userLicenseKey, this, "ServerLicenseKey");
+            Strings.LoadLocalString(ref serverLicenseKey, this, "ServerLicenseKey");
             Strings.LoadLocalString(ref serverName, this, "ServerName");
             Strings.LoadLocalString(ref processNum, this, "ServerProcessor");
 
             // The hidden key column carries the server licence key that RemoveUser reads back from
             // DeletedKeys.
-            GridColumn serLicenseKey = new GridColumn("serverLicKey", userLicenseKey, null); //The column is used to stored the license key.Not show in the table.
+            GridColumn serLicenseKey = new GridColumn("serverLicKey", serverLicenseKey, null); //The column is used to stored the license key.Not show in the table.
             serLicenseKey.HideAlways = true;
             gridModify.AddColumn(serLicenseKey);
 
