@@ -197,7 +197,7 @@ namespace Welririx.Core.License
                                 int iProcC = 0;
                                 int iSerLicKey = 0;
                                 int iLicKey = purLic.LicenseKey;
-                                string iLicName = purLic.LicenseName;
+                                string strLicName = purLic.LicenseName;
 
                                 // Licenses the server doesn't hold get processor count 0 and
                                 // server license key 0, and the other methods use that 0 to mean
@@ -211,7 +211,7 @@ namespace Welririx.Core.License
                                     iSerLicKey = tmpLic.ServerLicenseKey;
                                 }
 
-                                dt.Rows.Add(new object[] {iLicKey,iLicName,iProcC,iSerLicKey});
+                                dt.Rows.Add(new object[] {iLicKey,strLicName,iProcC,iSerLicKey});
                             }
 
                             grd.AddData(dt);
@@ -255,11 +255,10 @@ namespace Welririx.Core.License
             {
                 int iKey = (int)row.Cells["licKey"].Value;
                 string strName = (string)row.Cells["licName"].Value;
-                // Despite its name, iProc holds the server license key. A value of 0 means the
-                // server doesn't hold the license yet, so rows that are already assigned are
-                // skipped.
-                int iProc = (int)row.Cells["serverLicenseKey"].Value;
-                if (0 == iProc)
+                // A server license key of 0 means the server doesn't hold the license yet, so
+                // rows that are already assigned are skipped.
+                int iSerCtrl = (int)row.Cells["serverLicenseKey"].Value;
+                if (0 == iSerCtrl)
                 {
                     IServerLicense slic = (IServerLicense)this.NewComponent("Welririx.Core.License.ServerLicense", this.CurrentUser);
                     // Each row's outcome is classified on its own and then added to result, so a
@@ -396,11 +395,11 @@ namespace Welririx.Core.License
                 if (htPL.ContainsKey(iKey))
                 {
                     ILicenseStructure plic = (ILicenseStructure)htPL[iKey];
-                    int iUserCount = 0;
+                    int iUsedCount = 0;
 
                     // Get the number of server licenses that is being used by other servers (excluding the current one)
                     IServerLicenseCollection slics = (IServerLicenseCollection)this.NewComponent("Welririx.Core.License.ServerLicenseCollection", this.CurrentUser);
-                    result += slics.GetNumberOfUsedLicense(CurrentUser.GetProvider(), iKey, ref iUserCount);
+                    result += slics.GetNumberOfUsedLicense(CurrentUser.GetProvider(), iKey, ref iUsedCount);
 
                     if (result.IsSuccess)
                     {
@@ -413,7 +412,7 @@ namespace Welririx.Core.License
                             // If the server license exists and enough licenses remain after the usage of the other
                             // servers, the current server can update its processor count.
                             if (result.Code != Result.NoDataFound.Code && plic.NumberLicense
-                                - iUserCount + SerLic.ProcessorCount  - iProc >= 0)
+                                - iUsedCount + SerLic.ProcessorCount  - iProc >= 0)
                             {
                                 // The narrowing cast to short truncates values above 32767.
                                 SerLic.ProcessorCount = (short)iProc;
