@@ -22,7 +22,7 @@ namespace Welririx.Core.License
             AddaLic MyPage = this.Page as AddaLic;
             // This assumes the current page is an AddaLic; if the applet were shown on another
             // page, MyPage would be null and this line would throw.
-            DropDownBox AgenBox = (MyPage).AgenKey;
+            DropDownBox AgenBox = MyPage.AgenKey;
             // The agency key is cast to int and offered as the only choice in the combo box, so
             // the saved license always carries the current user's agency. For example, key 12
             // gives one item whose text and value are both "12".
@@ -100,8 +100,8 @@ namespace Welririx.Core.License
             // Hashtable holding the license values to be encrypted
             Hashtable hshData = new Hashtable();
 
-            string servbox = GetControlValue("AgencyKey") as string;
-            hshData.Add("Agency", servbox);
+            string agencyKey = GetControlValue("AgencyKey") as string;
+            hshData.Add("Agency", agencyKey);
 
 			hshData.Add("Name", lic.LicenseName);
 			hshData.Add("Type", lic.LicenseType);
