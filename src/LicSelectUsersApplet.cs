@@ -73,11 +73,9 @@ namespace Welririx.Core.License
 
         /// <summary>
         /// Sets the license key before the view is created so that SaveStateSettings persists it.
-        /// The local result is never used.
         /// </summary>
         public Result InitView(int iLicKey)
         {
-            Result result = Result.Success;
             m_LicKey = iLicKey;
 
             return this.InitView(true, this.PagePath + "/LicSelectUsers.ascx");
