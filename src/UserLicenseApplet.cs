@@ -91,11 +91,11 @@ namespace Welririx.Core.License
             // later postbacks look licences up by key without reloading it.
             this.purLic = this.CurrentUser.GetUserLicList();
 
-            IDictionaryEnumerator numerator = this.purLic.GetEnumerator();
-            while (numerator.MoveNext())
+            IDictionaryEnumerator enumerator = this.purLic.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                int key = (int) numerator.Key;
-                ILicenseStructure license = (ILicenseStructure) numerator.Value;
+                int key = (int) enumerator.Key;
+                ILicenseStructure license = (ILicenseStructure) enumerator.Value;
                 string text = license.LicenseName;
 
                 // The node id holds the licence key as text. MenuClick and AddUsers read it back
@@ -200,7 +200,7 @@ namespace Welririx.Core.License
             {
                 this.licenseKey = int.Parse(licKeyStr);
 
-                //Step 1: get users that are in the license already
+                // Get the users that are in the license already
 
                 IUserLicenseCollection userLicColl = (IUserLicenseCollection)this.NewComponent("Welririx.Core.License.UserLicenseCollection", this.CurrentUser);
                 ArrayList list = null;
@@ -279,7 +279,7 @@ namespace Welririx.Core.License
                                 Strings.LoadLocalString(ref ErrorMessage, this, "AddUserLicense");
                                 // The rollback result is combined with the error so both reach the
                                 // caller.
-                                result += new Result((long)UserLicenseAppletErrors.NotAddUserLicense, ResultSeverity.Error, ErrorMessage, exception);
+                                result += new Result(UserLicenseAppletErrors.NotAddUserLicense, ResultSeverity.Error, ErrorMessage, exception);
                                 result += userLic.RollBackTransaction();
                             }
                         }
@@ -342,7 +342,7 @@ namespace Welririx.Core.License
                         catch (Exception exception)
                         {
                             Strings.LoadLocalString(ref ErrorMessage, this, "DeleteUserLicense");
-                            result += new Result((long)UserLicenseAppletErrors.NotDeleteUserLicense, ResultSeverity.Error, ErrorMessage, exception);
+                            result += new Result(UserLicenseAppletErrors.NotDeleteUserLicense, ResultSeverity.Error, ErrorMessage, exception);
                             result += userLic.RollBackTransaction();
                         }
                     }
